@@ -126,11 +126,9 @@ namespace ST10Programmer
 
             // Other 
             {
-                object[] app = Assembly.GetEntryAssembly().GetCustomAttributes(true);
+                object[] app = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyFileVersionAttribute), true);
 
-                // Relies on the file version attribute being at index 8 of the entry assembly's
-                // attribute array.
-                this.toolStripStatusVersion.Text = " ver " + ((AssemblyFileVersionAttribute) app[8]).Version;
+                this.toolStripStatusVersion.Text = " ver " + ((AssemblyFileVersionAttribute) app[0]).Version;
 
                 tabControl1.SelectedIndex = 1; // Firmware
                 // Unattended mode needs exactly two arguments, port and file. The board index is

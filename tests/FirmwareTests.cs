@@ -1,0 +1,139 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ST10Programmer.Tests
+{
+    public class FirmwareTests : FormTest
+    {
+        Button FWupdate
+        {
+            get { return Get<Button>("FWupdate"); }
+        }
+
+        void ChooseCom1Controller()
+        {
+            Get<ComboBox>("comboFWport").SelectedIndex = 1;
+            Choose(Get<ComboBox>("comboFWboard"), 1);
+        }
+
+        /// <summary>
+        /// The sample's records: 16 bytes at 0000 (rewritten below 0x200), 16 at 0200, and after
+        /// the segment record 1000, 16 at 0020, which land at 0x10020.
+        /// </summary>
+        static void AssertFlashHoldsTheSample(string flashFile)
+        {
+            byte[] flash = File.ReadAllBytes(flashFile);
+
+            Assert.Equal(0x10030, flash.Length);
+            Assert.Equal(new byte[] { 0x10, 0x11, 0x12, 0x13, 0xFA, 0x01, 0x04, 0x80, 0xFA, 0x01, 0x08, 0x80,
+                                      0xFA, 0x01, 0x0C, 0x80, 0xFA, 0x01, 0x10, 0x80, 0xFF }, Slice(flash, 0, 21));
+            Assert.Equal(Bytes(0x20, 16), Slice(flash, 0x200, 16));
+            Assert.Equal(Bytes(0x30, 16), Slice(flash, 0x10020, 16));
+        }
+
+        [Fact]
+        public void UpdateWritesTheFileToTheFlash()
+        {
+            ChooseCom1Controller();
+            FWupdate.PerformClick();
+            Assert.Equal("Abort updating", FWupdate.Text);
+            UntilIdle();
+
+            string[] log = Log("listFWlog").ToArray();
+            Assert.Equal("Flash is updated!", log[log.Length - 2]);
+            Assert.StartsWith("Communication is completed! Duration is ", log[log.Length - 1]);
+            Assert.Equal("Update firmware", FWupdate.Text);
+            AssertFlashHoldsTheSample("COM1.flash");
+        }
+
+        [Fact]
+        public void MistakesOnTheTabShowAMessageAndStartNothing()
+        {
+            ComboBox board = Get<ComboBox>("comboFWboard");
+
+            Choose(board, 1);
+            Assert.True(ClickClosingBoxes(FWupdate));            // no port
+            Get<ComboBox>("comboFWport").SelectedIndex = 1;
+            Choose(board, 0);
+            Assert.True(ClickClosingBoxes(FWupdate));            // no board
+            Choose(board, 4);
+            Assert.True(ClickClosingBoxes(FWupdate));            // UF_Marker.H86 is not there
+
+            Assert.False(Get<System.ComponentModel.BackgroundWorker>("portWorker").IsBusy);
+            Assert.Equal("Update firmware", FWupdate.Text);
+            Assert.False(File.Exists("COM1.flash"));
+        }
+
+        [Fact]
+        public void UsbFirmwareFollowsTheFlash()
+        {
+            byte[] image = new byte[1000];
+            new Random(7).NextBytes(image);
+            File.WriteAllBytes("bulksrc.iic", image);
+            Get<CheckBox>("checkBoxUSB").Checked = true;
+            ChooseCom1Controller();
+
+            FWupdate.PerformClick();
+            UntilIdle();
+            Assert.Equal(image, File.ReadAllBytes("COM1.usb"));
+
+            File.Delete("COM1.usb");
+            File.WriteAllBytes("bulksrc.iic", new byte[999]);
+            FWupdate.PerformClick();
+            UntilIdle();
+            Assert.Contains("ERROR: bulksrc.iic is not correct file.", Log("listFWlog"));
+            Assert.False(File.Exists("COM1.usb"));
+        }
+
+        [Fact]
+        public void AbortEndsTheUpdate()
+        {
+            ChooseCom1Controller();
+            FWupdate.PerformClick();
+            Until(() => Log("listFWlog").Contains("Erasing Flash EPROM ..."));
+
+            Assert.Equal("Abort updating", FWupdate.Text);
+            FWupdate.PerformClick();
+            UntilIdle();
+
+            Assert.DoesNotContain("Flash is updated!", Log("listFWlog"));
+            Assert.Equal("Update firmware", FWupdate.Text);
+        }
+
+        [Fact]
+        public void ClosingDuringAnUpdateCancelsItAndWaits()
+        {
+            ChooseCom1Controller();
+            FWupdate.PerformClick();
+            Until(() => Log("listFWlog").Contains("Erasing Flash EPROM ..."));
+
+            Form.Close();
+
+            Assert.True(PortFinished);
+            Assert.Empty(File.ReadAllBytes("COM1.flash"));
+        }
+
+        [Fact]
+        public void UnattendedUpdateExitsWhenDone()
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono");
+            start.Arguments = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ST10Programmer.exe") + "\" COM1 Ux_Controller.H86";
+            start.WorkingDirectory = Folder;
+            start.UseShellExecute = false;
+
+            using ( Process program = Process.Start(start) )
+            {
+                bool exited = program.WaitForExit(60000);
+                if ( !exited )
+                {
+                    program.Kill();
+                }
+                Assert.True(exited);
+            }
+            AssertFlashHoldsTheSample(Path.Combine(Folder, "COM1.flash"));
+        }
+    }
+}

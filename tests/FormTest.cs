@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(CollectionBehavior.CollectionPerAssembly)]
+
+namespace ST10Programmer.Tests
+{
+    /// <summary>
+    /// Each test gets Form1 as the program builds it, shown, in a working folder of its own that
+    /// holds the sample Ux_Controller.H86. The port is the stand-in of stubs/.
+    /// </summary>
+    public abstract class FormTest : IDisposable
+    {
+        protected static readonly string Sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Ux_Controller.H86");
+        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "st10-" + Guid.NewGuid().ToString("N"));
+        protected readonly Form1  Form;
+
+        protected FormTest()
+        {
+            Directory.CreateDirectory(Folder);
+            Directory.SetCurrentDirectory(Folder);
+            File.Copy(Sample, "Ux_Controller.H86");
+            Form = new Form1();
+            Form.Show();
+            Application.DoEvents();
+        }
+
+        public void Dispose()
+        {
+            Form.Dispose();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            Directory.Delete(Folder, true);
+        }
+
+        protected T Get<T>(string field)
+        {
+            return (T)typeof(Form1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+        }
+
+        protected static bool PortFinished
+        {
+            get { return (bool)typeof(Form1).GetField("_isPortFinished", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+        }
+
+        /// <summary>
+        /// Picks an entry as a user does, which raises SelectionChangeCommitted.
+        /// </summary>
+        protected static void Choose(ComboBox combo, int index)
+        {
+            combo.SelectedIndex = index;
+            Raise(combo, "OnSelectionChangeCommitted");
+        }
+
+        protected static void Raise(Control control, string onEvent)
+        {
+            control.GetType().GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Pumps the UI until the condition holds, failing after the given time.
+        /// </summary>
+        protected static void Until(Func<bool> condition, int seconds = 30)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while ( !condition() && DateTime.Now < end )
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(condition(), "timed out");
+        }
+
+        protected void UntilIdle()
+        {
+            BackgroundWorker worker = Get<BackgroundWorker>("portWorker");
+            Until(() => !worker.IsBusy, 60);
+            Application.DoEvents();
+        }
+
+        protected List<string> Log(string list)
+        {
+            List<string> lines = new List<string>();
+            foreach ( ListViewItem item in Get<ListView>(list).Items )
+            {
+                lines.Add(item.Text);
+            }
+            return lines;
+        }
+
+        /// <summary>
+        /// Clicks the button; a timer closes any message box that the click opens. Tells whether
+        /// one opened.
+        /// </summary>
+        protected bool ClickClosingBoxes(Button button)
+        {
+            bool opened = false;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 300;
+            timer.Tick += (s, e) =>
+            {
+                foreach ( Form open in Application.OpenForms.Cast<Form>().ToList() )
+                {
+                    if ( open != Form )
+                    {
+                        opened = true;
+                        open.Close();
+                    }
+                }
+            };
+            timer.Start();
+            button.PerformClick();
+            timer.Stop();
+            timer.Dispose();
+            return opened;
+        }
+
+        protected static byte[] Bytes(int from, int count)
+        {
+            byte[] b = new byte[count];
+            for ( int i = 0 ; i < count ; i++ )
+            {
+                b[i] = (byte)(from + i);
+            }
+            return b;
+        }
+
+        protected static byte[] Slice(byte[] b, int from, int count)
+        {
+            byte[] s = new byte[count];
+            Array.Copy(b, from, s, 0, count);
+            return s;
+        }
+    }
+}

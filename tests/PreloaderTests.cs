@@ -1,0 +1,51 @@
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ST10Programmer.Tests
+{
+    public class PreloaderTests : FormTest
+    {
+        Button ButtonUpdate
+        {
+            get { return Get<Button>("buttonUpdate"); }
+        }
+
+        void ChooseController(int port)
+        {
+            File.Copy(Sample, "RS232FlashWriterCtrl.H86", true);
+            Get<TabControl>("tabControl1").SelectedIndex = 0;
+            Get<ComboBox>("comboPort").SelectedIndex = port;
+            Choose(Get<ComboBox>("comboBoard"), 1);
+        }
+
+        [Fact]
+        public void UpdateProgramsTheFileThroughTheBootLoader()
+        {
+            ChooseController(1);
+            ButtonUpdate.PerformClick();
+            UntilIdle();
+
+            Assert.Equal(new[] { "Connecting ...", "The device is detected successfully !", "Erasing FLASH ... ",
+                                 "Starting FLASH programming ...", "Programming FLASH...", "Communication is completed !" },
+                         Log("listLog"));
+            byte[] flash = File.ReadAllBytes("COM1.flash");
+            Assert.Equal(0x10030, flash.Length);
+            Assert.Equal(new byte[] { 0x10, 0x11, 0x12, 0x13, 0x10, 0x11, 0x12, 0x13, 0xFA, 0x01, 0x08, 0x80,
+                                      0xFA, 0x01, 0x0C, 0x80, 0xFF }, Slice(flash, 0, 17));
+            Assert.Equal(Bytes(0x20, 16), Slice(flash, 0x200, 16));
+            Assert.Equal(Bytes(0x30, 16), Slice(flash, 0x10020, 16));
+        }
+
+        [Fact]
+        public void SilentPortIsReported()
+        {
+            ChooseController(2);
+            ButtonUpdate.PerformClick();
+            UntilIdle();
+
+            Assert.Equal(new[] { "Connecting ...", "ERROR: Cannot connect the device. Please check the connection and power." },
+                         Log("listLog"));
+        }
+    }
+}
