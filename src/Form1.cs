@@ -249,10 +249,9 @@ namespace ST10Programmer
         { 
             string fpath = textSelectedFile.Text;
 
-            // Unlike the firmware button, this one does not abort a running session.
             if ( portWorker.IsBusy )
             { 
-                MessageBox.Show("Action is not finished");
+                portWorker.CancelAsync();
                 return;
             }
 
@@ -463,8 +462,9 @@ namespace ST10Programmer
                 port.Close();    
             }
 
-            // Set only at the normal end of DoWork. An exception escaping the FW path leaves it
-            // false, and closing then waits the full timeout.
+            // Set at the normal end of DoWork; after a session that ended in an exception,
+            // portWorker_RunWorkerCompleted sets it (a close during such a session still waits the
+            // full timeout, since that handler cannot run while Form_Closing waits).
             _isPortFinished = true;
         }
 
@@ -489,6 +489,7 @@ namespace ST10Programmer
             // Disposing the worker does not detach its handlers, and the same instance is started
             // again on the next update.
             portWorker.Dispose();
+            _isPortFinished = true;
             FWupdate.Enabled = true;
             FWupdate.Text = "Update firmware";
             buttonUpdate.Enabled = true;

@@ -117,6 +117,24 @@ namespace ST10Programmer.Tests
         }
 
         [Fact]
+        public void AFailedSessionDoesNotStopTheNextOne()
+        {
+            File.WriteAllText("Bad.H86", ":10000000101112131415161718191A1B1C1D1E1F78\r\n\r\n");
+            ChooseCom1Controller();
+            Get<TextBox>("textFWSelectedFile").Text = "Bad.H86";
+            FWupdate.PerformClick();
+            UntilIdle();
+            Assert.Equal("Update firmware", FWupdate.Text);
+
+            Choose(Get<ComboBox>("comboFWboard"), 1);
+            FWupdate.PerformClick();
+            UntilIdle();
+
+            Assert.Contains("Flash is updated!", Log("listFWlog"));
+            AssertFlashHoldsTheSample("COM1.flash");
+        }
+
+        [Fact]
         public void UnattendedUpdateExitsWhenDone()
         {
             ProcessStartInfo start = new ProcessStartInfo("mono");

@@ -47,5 +47,22 @@ namespace ST10Programmer.Tests
             Assert.Equal(new[] { "Connecting ...", "ERROR: Cannot connect the device. Please check the connection and power." },
                          Log("listLog"));
         }
+
+        [Fact]
+        public void AbortDuringTheEraseEndsTheUpdate()
+        {
+            ChooseController(1);
+            ButtonUpdate.PerformClick();
+            Until(() => Log("listLog").Contains("Erasing FLASH ... "));
+
+            Assert.Equal("Abort updating", ButtonUpdate.Text);
+            Assert.False(ClickClosingBoxes(ButtonUpdate));
+            UntilIdle();
+
+            Assert.DoesNotContain("Starting FLASH programming ...", Log("listLog"));
+            Assert.DoesNotContain("Communication is completed !", Log("listLog"));
+            Assert.Empty(File.ReadAllBytes("COM1.flash"));
+            Assert.Equal("Update Preloader firmware", ButtonUpdate.Text);
+        }
     }
 }
