@@ -103,7 +103,7 @@ namespace System.IO.Ports
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            if ( PortName != "COM1" || count == 0 )
+            if ( PortName != "COM1" )
                 return;
 
             byte[] w = new byte[count];
