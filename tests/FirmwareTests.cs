@@ -20,19 +20,10 @@ namespace ST10Programmer.Tests
         }
 
         /// <summary>
-        /// The sample's records: 16 bytes at 0000 (rewritten below 0x200), 16 at 0200, and after
-        /// the segment record 1000, 16 at 0020, which land at 0x10020.
+        /// FWsend keeps the first 4 bytes at 0000 and rewrites the rest of that record.
         /// </summary>
-        static void AssertFlashHoldsTheSample(string flashFile)
-        {
-            byte[] flash = File.ReadAllBytes(flashFile);
-
-            Assert.Equal(0x10030, flash.Length);
-            Assert.Equal(new byte[] { 0x10, 0x11, 0x12, 0x13, 0xFA, 0x01, 0x04, 0x80, 0xFA, 0x01, 0x08, 0x80,
-                                      0xFA, 0x01, 0x0C, 0x80, 0xFA, 0x01, 0x10, 0x80, 0xFF }, Slice(flash, 0, 21));
-            Assert.Equal(Bytes(0x20, 16), Slice(flash, 0x200, 16));
-            Assert.Equal(Bytes(0x30, 16), Slice(flash, 0x10020, 16));
-        }
+        static readonly byte[] RewrittenStart = { 0x10, 0x11, 0x12, 0x13, 0xFA, 0x01, 0x04, 0x80, 0xFA, 0x01, 0x08, 0x80,
+                                                  0xFA, 0x01, 0x0C, 0x80, 0xFA, 0x01, 0x10, 0x80, 0xFF };
 
         [Fact]
         public void UpdateWritesTheFileToTheFlash()
@@ -46,7 +37,7 @@ namespace ST10Programmer.Tests
             Assert.Equal("Flash is updated!", log[log.Length - 2]);
             Assert.StartsWith("Communication is completed! Duration is ", log[log.Length - 1]);
             Assert.Equal("Update firmware", FWupdate.Text);
-            AssertFlashHoldsTheSample("COM1.flash");
+            AssertFlashHoldsTheSample("COM1.flash", RewrittenStart);
         }
 
         [Fact]
@@ -131,7 +122,7 @@ namespace ST10Programmer.Tests
             UntilIdle();
 
             Assert.Contains("Flash is updated!", Log("listFWlog"));
-            AssertFlashHoldsTheSample("COM1.flash");
+            AssertFlashHoldsTheSample("COM1.flash", RewrittenStart);
         }
 
         [Fact]
@@ -151,7 +142,7 @@ namespace ST10Programmer.Tests
                 }
                 Assert.True(exited);
             }
-            AssertFlashHoldsTheSample(Path.Combine(Folder, "COM1.flash"));
+            AssertFlashHoldsTheSample(Path.Combine(Folder, "COM1.flash"), RewrittenStart);
         }
     }
 }

@@ -121,7 +121,21 @@ namespace ST10Programmer.Tests
             return opened;
         }
 
-        protected static byte[] Bytes(int from, int count)
+        /// <summary>
+        /// The sample's records: 16 bytes at 0000 (rewritten below 0x200, so they begin with
+        /// start), 16 at 0200, and after the segment record 1000, 16 at 0020, which land at 0x10020.
+        /// </summary>
+        protected static void AssertFlashHoldsTheSample(string flashFile, byte[] start)
+        {
+            byte[] flash = File.ReadAllBytes(flashFile);
+
+            Assert.Equal(0x10030, flash.Length);
+            Assert.Equal(start, Slice(flash, 0, start.Length));
+            Assert.Equal(Bytes(0x20, 16), Slice(flash, 0x200, 16));
+            Assert.Equal(Bytes(0x30, 16), Slice(flash, 0x10020, 16));
+        }
+
+        static byte[] Bytes(int from, int count)
         {
             byte[] b = new byte[count];
             for ( int i = 0 ; i < count ; i++ )
@@ -131,7 +145,7 @@ namespace ST10Programmer.Tests
             return b;
         }
 
-        protected static byte[] Slice(byte[] b, int from, int count)
+        static byte[] Slice(byte[] b, int from, int count)
         {
             byte[] s = new byte[count];
             Array.Copy(b, from, s, 0, count);

@@ -29,12 +29,8 @@ namespace ST10Programmer.Tests
             Assert.Equal(new[] { "Connecting ...", "The device is detected successfully !", "Erasing FLASH ... ",
                                  "Starting FLASH programming ...", "Programming FLASH...", "Communication is completed !" },
                          Log("listLog"));
-            byte[] flash = File.ReadAllBytes("COM1.flash");
-            Assert.Equal(0x10030, flash.Length);
-            Assert.Equal(new byte[] { 0x10, 0x11, 0x12, 0x13, 0x10, 0x11, 0x12, 0x13, 0xFA, 0x01, 0x08, 0x80,
-                                      0xFA, 0x01, 0x0C, 0x80, 0xFF }, Slice(flash, 0, 17));
-            Assert.Equal(Bytes(0x20, 16), Slice(flash, 0x200, 16));
-            Assert.Equal(Bytes(0x30, 16), Slice(flash, 0x10020, 16));
+            AssertFlashHoldsTheSample("COM1.flash", new byte[] { 0x10, 0x11, 0x12, 0x13, 0x10, 0x11, 0x12, 0x13, 0xFA, 0x01, 0x08, 0x80,
+                                                                 0xFA, 0x01, 0x0C, 0x80, 0xFF });
         }
 
         [Fact]
