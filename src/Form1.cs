@@ -135,10 +135,10 @@ namespace ST10Programmer
                 // forced to 1 so validation passes, and the update starts at once.
                 if ( Program.commandLine.Length == 2 )
                 {
-                    comboFWport.SelectedIndex = 1;
+                    comboFWport.SelectedIndex = comboFWport.FindStringExact( Program.commandLine[0] );
                     comboFWboard.SelectedIndex = 1;
                     // With a drop-down list, setting Text selects the matching port name. If the
-                    // port is absent, index 1 stays selected.
+                    // port is absent, no port is selected and the update does not start.
                     comboFWport.Text = Program.commandLine[0];
 			        textFWSelectedFile.Text = Program.commandLine[1];
                     FWupdate_Click(null, null);
@@ -173,6 +173,11 @@ namespace ST10Programmer
 
             e.Graphics.FillRectangle(b, e.Bounds);
             e.Graphics.DrawString(tabName, f, fb, r, format);
+
+            format.Dispose();
+            b.Dispose();
+            if ( f != e.Font ) f.Dispose();
+            if ( fb != Brushes.Black ) fb.Dispose();
         }
 
         void Form_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -326,18 +331,26 @@ namespace ST10Programmer
                     return;
                 }
 
-                // Get board type
-                int bType = GetBoardType(port);
+                try
+                {
+                    // Get board type
+                    int bType = GetBoardType(port);
                 
-                // Duration covers only FWsend, not the port opening or board detection.
-                DateTime t = DateTime.Now;
-                FWsend(fpath, port);
-                TimeSpan d = DateTime.Now - t;
+                    // Duration covers only FWsend, not the port opening or board detection.
+                    DateTime t = DateTime.Now;
+                    FWsend(fpath, port);
+                    TimeSpan d = DateTime.Now - t;
                 
-                portWorker.ReportProgress( FWLOG, "Communication is completed! Duration is " + d.TotalSeconds + " secs");
-                portWorker.ReportProgress(0);
-
-                port.Close();    
+                    portWorker.ReportProgress( FWLOG, "Communication is completed! Duration is " + d.TotalSeconds + " secs");
+                    portWorker.ReportProgress(0);
+                }
+                finally
+                {
+                    // Also when FWsend throws, so that the port can be opened again and a close
+                    // does not wait for the timeout.
+                    port.Close();    
+                    _isPortFinished = true;
+                }
             }
             
             else
@@ -462,9 +475,6 @@ namespace ST10Programmer
                 port.Close();    
             }
 
-            // Set at the normal end of DoWork; after a session that ended in an exception,
-            // portWorker_RunWorkerCompleted sets it (a close during such a session still waits the
-            // full timeout, since that handler cannot run while Form_Closing waits).
             _isPortFinished = true;
         }
 
@@ -494,6 +504,11 @@ namespace ST10Programmer
             FWupdate.Text = "Update firmware";
             buttonUpdate.Enabled = true;
             buttonUpdate.Text = "Update Preloader firmware";
+
+            if ( e.Error != null )
+            {
+                MessageBox.Show( e.Error.Message );
+            }
 
             // In unattended mode the application exits when the worker completes, whatever the
             // outcome.
@@ -1211,8 +1226,8 @@ namespace ST10Programmer
                                 
                                 // Records that land below 0x200 are not sent as they are. Each
                                 // 4-byte step becomes FA 01, the low address byte, then 0x80 plus
-                                // the high byte. The loop runs while j <= iLen, so a 16-byte
-                                // record at 0x0010 gives five entries (20 bytes). The first entry
+                                // the high byte. The loop runs while j < iLen, so a 16-byte
+                                // record at 0x0010 gives four entries (16 bytes). The first entry
                                 // is FA 01 10 80.
                                 if ( iOffset < 0x200 )
                                 { 
@@ -1228,7 +1243,7 @@ namespace ST10Programmer
                                         ofs = 4;
                                     }                            
 
-                                    for ( int j = ofs ; j <= iLen ; j+=4 )
+                                    for ( int j = ofs ; j < iLen ; j+=4 )
                                     { 
                                         start16 = start16 + 
                                                     cmd[0] +
@@ -1421,7 +1436,7 @@ namespace ST10Programmer
                     // The input is cleared before each record so that an acknowledgement is
                     // matched only against replies to this record.
                     rxCount = port.BytesToRead;
-                    port.Read(fBuf, 0, rxCount);
+                    port.Read(new byte[rxCount], 0, rxCount);
 
                     port.Write(new byte[] {fList[ll1].DataType, fList[ll1].DataLength}, 0, 2);
                     port.Write(theDataBytes, 0, tsize);
@@ -1570,6 +1585,11 @@ namespace ST10Programmer
 
                         for (int j = 0; j < iDataCommandCount; )
                         {
+                            if ( portWorker.CancellationPending )
+                            {
+                                return;
+                            }
+
                             int tsize = fList[j].StartAddress.Length + fList[j].Data.Length + 1;
                             byte[] theDataBytes = new byte[tsize];
 

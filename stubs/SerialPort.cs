@@ -3,7 +3,8 @@
 // here. It holds only the members that Form1 calls. A simulated board answers on COM1; what is
 // written to COM2 goes nowhere. At 115200 baud the board speaks the firmware-update protocol, at
 // 9600 the chip's bootstrap loader and then the loader that Form1 sends. On Close it writes what
-// its flash holds to <port>.flash in the working folder, and a USB image to <port>.usb.
+// its flash holds to <port>.flash in the working folder, and a USB image to <port>.usb. As a real
+// port, it cannot be opened again before it is closed.
 namespace System.IO.Ports
 {
     using System.Collections.Generic;
@@ -35,6 +36,7 @@ namespace System.IO.Ports
         long      lastDue;
 
         // 115200: 1 erased, 2 taking flash records, 3 waiting for a USB header, 4 taking USB records.
+        // recordsLeft counts the flash records, then the USB bytes, that the header announced.
         // 9600:   0 waiting for the probe, 1 primary loader, 2 loader, 3 taking frames.
         int        stage;
         int        recordsLeft;
@@ -43,6 +45,7 @@ namespace System.IO.Ports
         int        primaryLength;
         long       address;
         List<byte> frame = new List<byte>();
+        static HashSet<string> open = new HashSet<string>();
         Dictionary<long, byte> flash;
         Dictionary<long, byte> usb;
 
@@ -53,10 +56,13 @@ namespace System.IO.Ports
 
         public void Open()
         {
+            if ( !open.Add(PortName) )
+                throw new UnauthorizedAccessException("Access to the port '" + PortName + "' is denied.");
         }
 
         public void Close()
         {
+            open.Remove(PortName);
             if ( flash != null )
             {
                 WriteImage(PortName + ".flash", flash);
@@ -155,6 +161,7 @@ namespace System.IO.Ports
             else if ( w.Length == 3 && Sum(w, 0, 3) == 0 && stage == 3 )
             {
                 usb = new Dictionary<long, byte>();
+                recordsLeft = w[0] + 256 * w[1];
                 stage = 4;
                 Answer(0, 0x52);
             }
@@ -166,24 +173,28 @@ namespace System.IO.Ports
         }
 
         /// <summary>
-        /// Address (4 bytes, little-endian), data and checksum. Type, length, address, the first
-        /// length data bytes and the checksum must sum to 0 mod 256; then the whole data block is
-        /// stored. A record that fails gets no answer.
+        /// Address (4 bytes, little-endian), as many data bytes as the header said, and a checksum
+        /// that makes type, length, address and data sum to 0 mod 256. A record that fails, or USB
+        /// data past the length announced, gets no answer.
         /// </summary>
         void RecordBody(byte[] w)
         {
             int type = recordType;
             recordType = -1;
 
-            if ( w.Length < recordLength + 5 || type != ( stage == 2 ? 0x44 : 0x00 ) )
+            if ( w.Length != recordLength + 5 || type != ( stage == 2 ? 0x44 : 0x00 ) )
                 return;
-            if ( ( type + recordLength + Sum(w, 0, recordLength + 4) + w[w.Length - 1] ) % 256 != 0 )
+            if ( ( type + recordLength + Sum(w, 0, w.Length) ) % 256 != 0 || ( stage == 4 && recordLength > recordsLeft ) )
                 return;
 
-            Store(stage == 2 ? flash : usb, LittleEndian(w, 0), w, 4, w.Length - 5);
+            Store(stage == 2 ? flash : usb, LittleEndian(w, 0), w, 4, recordLength);
             Answer(0, 0x57, 0x52);
 
-            if ( stage == 2 && --recordsLeft == 0 )
+            if ( stage == 4 )
+            {
+                recordsLeft -= recordLength;
+            }
+            else if ( --recordsLeft == 0 )
             {
                 stage = 3;
                 Answer(100, 0x52);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -20,10 +21,10 @@ namespace ST10Programmer.Tests
         }
 
         /// <summary>
-        /// FWsend keeps the first 4 bytes at 0000 and rewrites the rest of that record.
+        /// FWsend keeps the first 4 bytes at 0000 and rewrites the rest of that record, no more.
         /// </summary>
         static readonly byte[] RewrittenStart = { 0x10, 0x11, 0x12, 0x13, 0xFA, 0x01, 0x04, 0x80, 0xFA, 0x01, 0x08, 0x80,
-                                                  0xFA, 0x01, 0x0C, 0x80, 0xFA, 0x01, 0x10, 0x80, 0xFF };
+                                                  0xFA, 0x01, 0x0C, 0x80, 0xFF };
 
         [Fact]
         public void UpdateWritesTheFileToTheFlash()
@@ -46,12 +47,12 @@ namespace ST10Programmer.Tests
             ComboBox board = Get<ComboBox>("comboFWboard");
 
             Choose(board, 1);
-            Assert.True(ClickClosingBoxes(FWupdate));            // no port
+            Assert.True(ClosingBoxes(FWupdate.PerformClick));            // no port
             Get<ComboBox>("comboFWport").SelectedIndex = 1;
             Choose(board, 0);
-            Assert.True(ClickClosingBoxes(FWupdate));            // no board
+            Assert.True(ClosingBoxes(FWupdate.PerformClick));            // no board
             Choose(board, 4);
-            Assert.True(ClickClosingBoxes(FWupdate));            // UF_Marker.H86 is not there
+            Assert.True(ClosingBoxes(FWupdate.PerformClick));            // UF_Marker.H86 is not there
 
             Assert.False(Get<System.ComponentModel.BackgroundWorker>("portWorker").IsBusy);
             Assert.Equal("Update firmware", FWupdate.Text);
@@ -77,6 +78,14 @@ namespace ST10Programmer.Tests
             UntilIdle();
             Assert.Contains("ERROR: bulksrc.iic is not correct file.", Log("listFWlog"));
             Assert.False(File.Exists("COM1.usb"));
+
+            // Over 64 KB the header's length wraps, and the board stops acknowledging; abort ends it.
+            File.WriteAllBytes("bulksrc.iic", new byte[0x10000 + 32]);
+            FWupdate.PerformClick();
+            Until(() => Log("listFWlog").Contains("Writing USB Firmware ... "));
+            FWupdate.PerformClick();
+            UntilIdle();
+            Assert.Equal("Update firmware", FWupdate.Text);
         }
 
         [Fact]
@@ -108,13 +117,20 @@ namespace ST10Programmer.Tests
         }
 
         [Fact]
-        public void AFailedSessionDoesNotStopTheNextOne()
+        public void AFailedSessionIsShownAndDoesNotStopTheNextOne()
         {
             File.WriteAllText("Bad.H86", ":10000000101112131415161718191A1B1C1D1E1F78\r\n\r\n");
             ChooseCom1Controller();
             Get<TextBox>("textFWSelectedFile").Text = "Bad.H86";
             FWupdate.PerformClick();
-            UntilIdle();
+
+            // A close waits for this flag while the UI thread is blocked.
+            for ( int i = 0 ; !PortFinished && i < 500 ; i++ )
+            {
+                Thread.Sleep(10);
+            }
+            Assert.True(PortFinished);
+            Assert.True(ClosingBoxes(UntilIdle));
             Assert.Equal("Update firmware", FWupdate.Text);
 
             Choose(Get<ComboBox>("comboFWboard"), 1);

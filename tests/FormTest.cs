@@ -95,10 +95,10 @@ namespace ST10Programmer.Tests
         }
 
         /// <summary>
-        /// Clicks the button; a timer closes any message box that the click opens. Tells whether
-        /// one opened.
+        /// Runs the action, a click or a wait; a timer closes any message box that it opens. Tells
+        /// whether one opened.
         /// </summary>
-        protected bool ClickClosingBoxes(Button button)
+        protected bool ClosingBoxes(Action action)
         {
             bool opened = false;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
@@ -115,7 +115,7 @@ namespace ST10Programmer.Tests
                 }
             };
             timer.Start();
-            button.PerformClick();
+            action();
             timer.Stop();
             timer.Dispose();
             return opened;

@@ -52,7 +52,7 @@ namespace ST10Programmer.Tests
             Until(() => Log("listLog").Contains("Erasing FLASH ... "));
 
             Assert.Equal("Abort updating", ButtonUpdate.Text);
-            Assert.False(ClickClosingBoxes(ButtonUpdate));
+            Assert.False(ClosingBoxes(ButtonUpdate.PerformClick));
             UntilIdle();
 
             Assert.DoesNotContain("Starting FLASH programming ...", Log("listLog"));
