@@ -499,7 +499,6 @@ namespace ST10Programmer
             // Disposing the worker does not detach its handlers, and the same instance is started
             // again on the next update.
             portWorker.Dispose();
-            _isPortFinished = true;
             FWupdate.Enabled = true;
             FWupdate.Text = "Update firmware";
             buttonUpdate.Enabled = true;
