@@ -383,7 +383,7 @@ namespace ST10Programmer
                     return;
                 }
                 
-                portWorker.ReportProgress(-1, "Connecting ...");
+                portWorker.ReportProgress(BSLOG, "Connecting ...");
                 try
                 {
                     // Check the board is present
@@ -398,7 +398,7 @@ namespace ST10Programmer
                     
                     if ( rxCount == 0 )
                     { 
-                        portWorker.ReportProgress(-1, "ERROR: Cannot connect the device. Please check the connection and power.");
+                        portWorker.ReportProgress(BSLOG, "ERROR: Cannot connect the device. Please check the connection and power.");
                     }
                     else
                     { 
@@ -409,12 +409,12 @@ namespace ST10Programmer
                             {
                                 if ( tb[i] == 0xD5 || tb[i] == 0xC5 )
                                 {
-                                    portWorker.ReportProgress(-1, "The device is detected successfully !");
+                                    portWorker.ReportProgress(BSLOG, "The device is detected successfully !");
                                     isBoardPresent = true;
                                 }
                                 else
                                 {
-                                    portWorker.ReportProgress(-1, "ERROR: Device does not been detected. Wrong ID");
+                                    portWorker.ReportProgress(BSLOG, "ERROR: Device does not been detected. Wrong ID");
                                 }
                             }
                         }
@@ -422,7 +422,7 @@ namespace ST10Programmer
                         if ( isBoardPresent )
                         { 
                             // Erase the FLASH
-                            portWorker.ReportProgress(-1, "Erasing FLASH ... ");
+                            portWorker.ReportProgress(BSLOG, "Erasing FLASH ... ");
 
                             UploadBLSPreloader(port);
 							
@@ -434,7 +434,7 @@ namespace ST10Programmer
 
                             if ( rxCount == 0 )
                             {
-                                portWorker.ReportProgress(-1, "ERROR: Cannot erase the device. Please start again.");
+                                portWorker.ReportProgress(BSLOG, "ERROR: Cannot erase the device. Please start again.");
                             }
                             else
                             { 
@@ -450,17 +450,17 @@ namespace ST10Programmer
                                 { 
                                     if ( isEraseSuccessful )
                                     { 
-                                        portWorker.ReportProgress(-1, "Starting FLASH programming ...");
+                                        portWorker.ReportProgress(BSLOG, "Starting FLASH programming ...");
                                         UploadFile( fpath, port );
                                         portWorker.ReportProgress(0);
                                         if ( portWorker.CancellationPending == false )
                                         {
-                                            portWorker.ReportProgress(-1, "Communication is completed !");
+                                            portWorker.ReportProgress(BSLOG, "Communication is completed !");
                                         }
                                     }
                                     else
                                     { 
-                                        portWorker.ReportProgress(-1, "ERROR: The device does not been erased. Please start again.");
+                                        portWorker.ReportProgress(BSLOG, "ERROR: The device does not been erased. Please start again.");
                                     }
                                 }
                             }
@@ -469,7 +469,7 @@ namespace ST10Programmer
                 }
                 catch ( Exception )
                 { 
-                    portWorker.ReportProgress(-1, "ERROR: An exception was occurred. Please start again.");
+                    portWorker.ReportProgress(BSLOG, "ERROR: An exception was occurred. Please start again.");
                 }
                 
                 port.Close();    
