@@ -136,7 +136,7 @@ namespace ST10Programmer
                 if ( Program.commandLine.Length == 2 )
                 {
                     comboFWport.SelectedIndex = comboFWport.FindStringExact( Program.commandLine[0] );
-                    comboFWboard.SelectedIndex = 1;
+                    comboFWboard.SelectedIndex = ControllerBoard;
                     // With a drop-down list, setting Text selects the matching port name. If the
                     // port is absent, no port is selected and the update does not start.
                     comboFWport.Text = Program.commandLine[0];
@@ -1126,7 +1126,7 @@ namespace ST10Programmer
             {
                 textFWSelectedFile.Text = "UM_Marker.H86";
             }
-            else if ( comboFWboard.SelectedIndex == 4 )
+            else if ( comboFWboard.SelectedIndex == UfMarker )
             {
                 textFWSelectedFile.Text = "UF_Marker.H86";
             }
