@@ -890,11 +890,11 @@ namespace ST10Programmer
                     data = (byte)sData.Substring(i, 1)[0];
                     buf[0] = data;
                     port.Write(buf, 0, 1);
-                    crc = (byte)( (int)crc + (int)data );
+                    crc = (byte)( crc + data );
                 }
 
-                crc = (byte) ((int)crc % 256 );
-                crc = (byte) ((256 - (int)crc) % 256 );
+                crc = (byte) (crc % 256 );
+                crc = (byte) ((256 - crc) % 256 );
 
                 port.Write(new byte[]{crc}, 0, 1);
                 // Accepted when 0x52 arrives together with either 0x57 or 0x53.
@@ -1565,7 +1565,7 @@ namespace ST10Programmer
 
                             cData = (byte)(base_addr % 256);
                             cData = (byte)((256 - cData) % 256);
-                            dItem.CRC = (byte)cData;
+                            dItem.CRC = cData;
                             
                             // Add command to array
                             fList.Add(dItem);
