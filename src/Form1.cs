@@ -539,8 +539,6 @@ namespace ST10Programmer
 
         private bool UploadBLSPreloader(SerialPort port)
         { 
-            bool result = true;
-
             // Generate the programming firmware
             byte[] ba = Our_Loader();
 
@@ -553,9 +551,6 @@ namespace ST10Programmer
             if (val > 65023)
                 return false;
             
-            byte lb = (byte)(val % 256);
-            byte hb = (byte)(val / 256);
-            StringBuilder stb = new StringBuilder("", 100);
             byte[] fast_start = {0xE6,0x0B,0x40,0xFA,0xE6,0x0A,0x20,0xFA,0xE6,0xF0,0x60,0xFA,0x9A,0xB7,0xFE,0x70,0xA4,0x00,0xB2,0xFE,0x7E,0xB7,0x86,0xF0,0x7B,0xFB,0x3D,0xF8,0xEA,0x00,0x60,0xFA};
 
             // The pauses around the first block give the board time before and after it; the
@@ -567,7 +562,7 @@ namespace ST10Programmer
             // Upload firmware
             port.Write( ba, 0, ba.Length );
                     
-            return result;
+            return true;
         }
         
         private byte[] Our_Loader()
