@@ -669,7 +669,7 @@ namespace ST10Programmer
         /// Turns Pairs pairs of hex digits into one char per byte, e.g. "1A2B", 2 gives chars 0x1A
         /// and 0x2B. Str must hold at least 2*Pairs characters.
         /// </summary>
-        private string Str2Hex( string Str, int Pairs )
+        private string Hex2Str( string Str, int Pairs )
         { 
             string Res = "";
             int i;
@@ -864,7 +864,7 @@ namespace ST10Programmer
         /// <summary>
         /// Data frame: length+1, 44, the data bytes, then a checksum over 44 and the data that
         /// excludes the length byte. Each char of sData is sent as its low byte, so sData must hold
-        /// values 0..255 as Str2Hex builds them.
+        /// values 0..255 as Hex2Str builds them.
         /// </summary>
         private bool SendData(int bLength, string sData, SerialPort port)
         {
@@ -970,7 +970,7 @@ namespace ST10Programmer
                             iLen = Convert.ToInt32(s.Substring(1, 2), 16);
                             iAddress = Convert.ToInt32(s.Substring(3, 4), 16);
                             iOffset = wHigh + iAddress;
-                            sData = Str2Hex(s.Substring(9, iLen*2), iLen);
+                            sData = Hex2Str(s.Substring(9, iLen*2), iLen);
                         
                             // Same low-offset rewrite as in FWsend, except that at offset 0 the
                             // first 8 characters are kept, not 4.
@@ -1216,7 +1216,7 @@ namespace ST10Programmer
                                     iLongAddress = iLongAddress / 256;
                                 }
 
-                                string sData = Str2Hex(s.Substring(9, iLen*2), iLen);
+                                string sData = Hex2Str(s.Substring(9, iLen*2), iLen);
                                 
                                 // Records that land below 0x200 are not sent as they are. Each
                                 // 4-byte step becomes FA 01, the low address byte, then 0x80 plus
