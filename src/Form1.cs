@@ -1512,7 +1512,7 @@ namespace ST10Programmer
                         for ( int j = 0; j < iDataCommandCount; j++ )
                         {
                             DownloadDataItem dItem = new DownloadDataItem();
-                            ulong base_addr = 0;
+                            ulong crc = 0;
 
                             dItem.DataType = 0x00;
 
@@ -1536,10 +1536,9 @@ namespace ST10Programmer
                                     throw new Exception("ERROR: Unexpected end of file " + fname);
                                 }
                             }
-                            // base_addr is reused as the checksum accumulator. It starts from the
-                            // chunk length, then adds the address and data bytes, the same rule as
-                            // the flash records but with type 0x00.
-                            base_addr = (ulong)rxCount;
+                            // The checksum starts from the chunk length, then adds the address and
+                            // data bytes, the same rule as the flash records but with type 0x00.
+                            crc = (ulong)rxCount;
 
                             ulong tAddress = wSourceAddress;
                             dItem.StartAddress = new byte[4];
@@ -1547,7 +1546,7 @@ namespace ST10Programmer
                             {
                                 byte by = (byte)(tAddress % 256);
                                 dItem.StartAddress[k] = by;
-                                base_addr = base_addr + by;
+                                crc = crc + by;
                                 tAddress = tAddress / 256;
                             }
 
@@ -1556,9 +1555,9 @@ namespace ST10Programmer
 
                             // Calc CRC
                             for ( int k = 0 ; k < rxCount ; k++ )
-                                base_addr = base_addr + dItem.Data[k];
+                                crc = crc + dItem.Data[k];
 
-                            cData = (byte)(base_addr % 256);
+                            cData = (byte)(crc % 256);
                             cData = (byte)((256 - cData) % 256);
                             dItem.CRC = cData;
                             
