@@ -710,10 +710,9 @@ namespace ST10Programmer
             return false;
         }
         /// <summary>
-        /// Despite the name, this needs theByte1 and either of the other two. Each byte may be seen
-        /// in a different poll.
+        /// Needs theByte1 and either of the other two. Each byte may be seen in a different poll.
         /// </summary>
-        private bool WaitBytesOR(SerialPort port, byte theByte1, byte theByte2, byte theByte3, int ms)
+        private bool WaitByteAndEither(SerialPort port, byte theByte1, byte theByte2, byte theByte3, int ms)
         {
             byte[] b = new byte[512];
             int count;
@@ -893,7 +892,7 @@ namespace ST10Programmer
 
                 port.Write(new byte[]{crc}, 0, 1);
                 // Accepted when 0x52 arrives together with either 0x57 or 0x53.
-                if ( WaitBytesOR( port, 0x52, 0x57, 0x53, 100) )
+                if ( WaitByteAndEither( port, 0x52, 0x57, 0x53, 100) )
                     break;
             }
 
