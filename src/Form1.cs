@@ -135,7 +135,6 @@ namespace ST10Programmer
                 // forced to 1 so validation passes, and the update starts at once.
                 if ( Program.commandLine.Length == 2 )
                 {
-                    comboFWport.SelectedIndex = comboFWport.FindStringExact( Program.commandLine[0] );
                     comboFWboard.SelectedIndex = ControllerBoard;
                     // With a drop-down list, setting Text selects the matching port name. If the
                     // port is absent, no port is selected and the update does not start.
